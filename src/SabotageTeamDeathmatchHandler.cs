@@ -1,0 +1,12 @@
+using RWF.GameModes;
+
+namespace CardSabotage
+{
+    /// <summary>
+    /// Team deathmatch handler built on the RoundsWithFriends GM_TeamDeathmatch game mode.
+    /// </summary>
+    public class SabotageTeamDeathmatchHandler : RWFGameModeHandler<GM_TeamDeathmatch>
+    {
+        private const string TeamDeathmatchVideo = "https://github.com/olavim/RoundsWithFriends/raw/main/Media/TeamDeathmatch.mp4";
+    }
+}
