@@ -10,13 +10,14 @@ const string usage = "usage: dotnet run --project example -- MODE TEAMS WINNERS 
 
 int[] Ids(string list) => list.Split(',').Select(s => int.TryParse(s, out int id) && id >= 0 ? id : -1).ToArray();
 
-if (args.Length != 3 && !(args.Length == 5 && args[3] == "--both-players-pick" && (args[4] == "on" || args[4] == "off"))
-    || Ids(args[1]).Contains(-1) || Ids(args[2]).Contains(-1))
+bool valid = args.Length == 3 || args.Length == 5 && args[3] == "--both-players-pick" && (args[4] == "on" || args[4] == "off");
+var teams = valid ? Ids(args[1]) : null;
+var winners = valid ? Ids(args[2]) : null;
+if (!valid || teams.Contains(-1) || winners.Contains(-1))
 {
     Console.Error.WriteLine(usage);
     return 2;
 }
-var teams = Ids(args[1]);
 
 Host.Load();
 Console.WriteLine("Lobby game modes:");
@@ -28,7 +29,7 @@ if (args.Length == 5) Host.SetBothPlayersPick(args[4] == "on");
 Console.WriteLine("A client completes the handshake.");
 Host.CompleteHandshake();
 
-Host.Play(args[0], Ids(args[2]));
+Host.Play(args[0], winners);
 foreach (var player in PlayerManager.instance.players)
     Console.WriteLine($"player {player.playerID} (team {player.teamID}): {string.Join(", ", player.data.currentCards)}");
 return 0;

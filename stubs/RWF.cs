@@ -12,16 +12,12 @@ namespace RWF.GameModes
         private readonly Dictionary<int, TeamScore> scores = new Dictionary<int, TeamScore>();
 
         public string Name { get; }
-        public string GameModeId { get; }
-        public bool AllowTeams { get; }
         public string Description { get; }
         public string VideoURL { get; }
 
         public RWFGameModeHandler(string name, string gameModeId, bool allowTeams, string description, string videoURL)
         {
             Name = name;
-            GameModeId = gameModeId;
-            AllowTeams = allowTeams;
             Description = description;
             VideoURL = videoURL;
         }
