@@ -70,24 +70,24 @@ namespace CardSabotage
             Unbound.RegisterMenu(ModName, () => { }, SabotageMenu.Build, null, true);
 
             // The host resends its settings each time a client completes the handshake.
-            Unbound.RegisterHandshake(ModId, OnHandShakeCompleted);
+            Unbound.RegisterHandshake(ModId, OnHandshakeCompleted);
 
             GameModeManager.AddHook(GameModeHooks.HookGameStart, OnGameStart);
             GameModeManager.AddHook(GameModeHooks.HookPickStart, OnPickStart);
             GameModeManager.AddHook(GameModeHooks.HookPickEnd, OnPickEnd);
 
             // A persistent little host for the on-screen banner and team vote UI.
-            var glow = new GameObject("CardSabotageBanner");
-            DontDestroyOnLoad(glow);
-            glow.AddComponent<SabotageBanner>();
-            glow.AddComponent<TeamVoteController>();
+            var banner = new GameObject("CardSabotageBanner");
+            DontDestroyOnLoad(banner);
+            banner.AddComponent<SabotageBanner>();
+            banner.AddComponent<TeamVoteController>();
         }
 
         internal static void Log(string msg) { if (logger != null) logger.LogInfo(msg); }
 
         // --- Lobby settings = host's settings ---
 
-        private static void OnHandShakeCompleted()
+        private static void OnHandshakeCompleted()
         {
             if (PhotonNetwork.IsMasterClient) PushSettings();
         }

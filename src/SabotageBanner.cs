@@ -22,10 +22,10 @@ namespace CardSabotage
                 if (vote == null) return;
                 EnsureStyle();
                 // Ids are zero-based; adding 1 shows team 0 as "TEAM 1".
-                string of = vote.PickerTeam == vote.RecipientTeam
+                string label = vote.PickerTeam == vote.RecipientTeam
                     ? $"TEAM {vote.PickerTeam + 1} IS VOTING ON ITS OWN CARD"
                     : $"TEAM {vote.PickerTeam + 1} IS SABOTAGING TEAM {vote.RecipientTeam + 1}";
-                GUI.Label(new Rect(0, 20, Screen.width, 50), of, style);
+                GUI.Label(new Rect(0, 20, Screen.width, 50), label, style);
                 return;
             }
 

@@ -28,7 +28,7 @@ namespace CardSabotage
         public static bool EveryoneReceivesCard = false;
 
         /// <summary>What each player picks for THIS round, keyed by the picker's player id.</summary>
-        private static readonly Dictionary<int, PickAssignment> bySlot = new Dictionary<int, PickAssignment>();
+        private static readonly Dictionary<int, PickAssignment> byPicker = new Dictionary<int, PickAssignment>();
         /// <summary>
         /// The order of Plan is the order in which RunPlan runs the picks.
         /// </summary>
@@ -64,13 +64,13 @@ namespace CardSabotage
 
         public static void SetAssignments(IList<PickAssignment> list)
         {
-            bySlot.Clear();
+            byPicker.Clear();
             Plan.Clear();
             foreach (var a in list)
             {
-                // bySlot keeps only the last assignment for a repeated picker id, while Plan keeps
+                // byPicker keeps only the last assignment for a repeated picker id, while Plan keeps
                 // all of them. For a Loser's Choice loser, TryGet returns the pick for the winner.
-                bySlot[a.PickerId] = a;
+                byPicker[a.PickerId] = a;
                 Plan.Add(a);
             }
             // A new plan re-arms the first DoPick of the phase.
@@ -80,14 +80,14 @@ namespace CardSabotage
 
         public static bool TryGet(int pickerId, out PickAssignment assignment)
         {
-            return bySlot.TryGetValue(pickerId, out assignment);
+            return byPicker.TryGetValue(pickerId, out assignment);
         }
 
         public static bool ShouldSkip(int pickerId)
         {
             // False whenever no plan is ready, so nothing is skipped before the plan arrives.
             return Active && AssignmentsReady
-                && bySlot.TryGetValue(pickerId, out var a) && a.Skip;
+                && byPicker.TryGetValue(pickerId, out var a) && a.Skip;
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace CardSabotage
         /// </summary>
         public static void ResetPickPhase()
         {
-            bySlot.Clear();
+            byPicker.Clear();
             Plan.Clear();
             AssignmentsReady = false;
             PhaseHandled = false;

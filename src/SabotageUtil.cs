@@ -122,31 +122,31 @@ namespace CardSabotage
             {
                 // Iterates over a copy, because ResetPickPhase or SetAssignments can clear Plan
                 // while this coroutine waits, which would break a foreach over the list itself.
-                foreach (var plan in SabotageState.Plan.ToArray())
+                foreach (var slot in SabotageState.Plan.ToArray())
                 {
-                    if (plan.Skip) continue;                // skipped slot: no pick at all
+                    if (slot.Skip) continue;                // skipped slot: no pick at all
 
                     if (SabotageState.TeamVote)
                     {
-                        CardSabotagePlugin.Log($"Team vote: team {plan.PickerId} votes on a card for team {plan.RecipientId}");
+                        CardSabotagePlugin.Log($"Team vote: team {slot.PickerId} votes on a card for team {slot.RecipientId}");
                         // Here the ids are team ids, not player ids.
-                        yield return TeamVoteController.Run(plan.PickerId, plan.RecipientId);
+                        yield return TeamVoteController.Run(slot.PickerId, slot.RecipientId);
                         yield return new WaitForSecondsRealtime(0.3f);
                         continue;
                     }
 
-                    if (SabotageUtil.GetPlayer(plan.PickerId) == null) continue;   // disconnected mid-pick
+                    if (SabotageUtil.GetPlayer(slot.PickerId) == null) continue;   // disconnected mid-pick
 
                     // Must be set before DoPick, because the ApplyCardStats prefix compares
                     // against these values when the card is applied.
-                    SabotageState.CurrentPickerId = plan.PickerId;
-                    SabotageState.CurrentRecipientId = plan.RecipientId;
+                    SabotageState.CurrentPickerId = slot.PickerId;
+                    SabotageState.CurrentRecipientId = slot.RecipientId;
                     SabotageState.PickInProgress = true;
-                    CardSabotagePlugin.Log($"Sabotage pick: player {plan.PickerId} picks for player {plan.RecipientId}");
+                    CardSabotagePlugin.Log($"Sabotage pick: player {slot.PickerId} picks for player {slot.RecipientId}");
 
                     // Show the cards to the picker before the pick starts.
-                    CardChoiceVisuals.instance.Show(plan.PickerId, true);
-                    yield return CardChoice.instance.DoPick(1, plan.PickerId, PickerType.Player);
+                    CardChoiceVisuals.instance.Show(slot.PickerId, true);
+                    yield return CardChoice.instance.DoPick(1, slot.PickerId, PickerType.Player);
                     yield return new WaitForSecondsRealtime(0.3f);
 
                     // Cleared between slots, so a pick outside an open slot is never redirected.
