@@ -164,7 +164,7 @@ namespace CardSabotage
             }
         }
 
-        private static System.Collections.IEnumerator Empty()
+        private static IEnumerator Empty()
         {
             yield break;
         }

@@ -172,7 +172,7 @@ namespace CardSabotage
             if (spawned.Any(c => c == null)) return;
 
             var ids = spawned.Select(c => c.GetComponent<PhotonView>().ViewID).ToArray();
-            NetworkingManager.RPC_Others(typeof(TeamVoteController), nameof(RPC_VoteCards), (object)ids);
+            NetworkingManager.RPC_Others(typeof(TeamVoteController), nameof(RPC_VoteCards), ids);
             // RPC_Others skips the sender, so it is also applied locally.
             RPC_VoteCards(ids);
         }
@@ -428,9 +428,9 @@ namespace CardSabotage
 
                 string label = voters.Count + (voters.Count == 1 ? " VOTE" : " VOTES");
                 if (voters.Count > 0)
-                    label += "\n" + string.Join(" ", voters.ToArray());
+                    label += "\n" + string.Join(" ", voters);
                 if (cursors.Count > 0)
-                    label += "\n^ " + string.Join(" ", cursors.ToArray());
+                    label += "\n^ " + string.Join(" ", cursors);
 
                 // GUI y runs downward, so the screen y is flipped. The label sits 20% of the
                 // screen height below the card.
